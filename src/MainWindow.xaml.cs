@@ -275,6 +275,7 @@ namespace AlarmReader
         {
             mLogger.Info("StartButton_Click:1: start monitor");
             DisplayResultMessage("Starting monitor of port " + MainWindow.ReceivePort + ".");
+            mSocketSupport.IsShuttingDown = false;
             bool restarted = mSocketSupport.RestartSocket();
 
         }

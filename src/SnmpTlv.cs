@@ -684,8 +684,7 @@ namespace AlarmReader
 
                 if (x == 0) { // Version
                     if (tlv._Type == ASN_INT && tlv._Packet.Length > 0) {
-                        // The version integer is one less than the SNMP version, so 0 is v1 and 1
-                        // is v2c.
+                        // The version integer is 0 for v1, 1 for v2c and 3 for v3.
                         switch (tlv._Packet[0]) {
                             case 0x00:
                                 tlv._Comment = "Version: SnmpV1";
@@ -695,7 +694,7 @@ namespace AlarmReader
                                 tlv._Comment = "Version: SnmpV2";
                                 break;
 
-                            case 0x02:
+                            case 0x03:
                                 tlv._Comment = "Version: SnmpV3";
                                 break;
 

@@ -220,9 +220,10 @@ namespace AlarmReader
             // determine timestamp
             DateTime tsStart = new DateTime(2010, 1, 1);
             TimeSpan tsDiff = System.DateTime.Now - tsStart;
-            // The trap timestamp counts from 2010-01-01 and is sent as milliseconds times ten.
-            // Example: 2.5 s after the base gives 2500 ms and a value of 25000.
-            uint ticks = (uint)(tsDiff.TotalMilliseconds * 10);
+            // The trap timestamp counts from 2010-01-01 in hundredths of a second and wraps as a
+            // 32-bit TimeTicks counter. Example: 2.5 s after the base gives 2500 ms and a value
+            // of 250.
+            uint ticks = (uint)(long)(tsDiff.TotalMilliseconds / 10);
 
             try
             {
