@@ -236,7 +236,7 @@ namespace AlarmReader
             for (int i = 0; i < _ChildList.Count; i++) {
                 _ChildList[i].Logit(lvl, indent + 4);
             }
-            mLogger.Info(strSpace + "END", lvl);
+            mLogger.Log(lvl, strSpace + "END");
         }
 
 
@@ -271,7 +271,7 @@ namespace AlarmReader
         public void WriteHdrLine(string line, LogLevel lvl) {
             if (_Comment.Length > 0)
                 line = line + "    // " + _Comment;
-            mLogger.Info(line, lvl);
+            mLogger.Log(lvl, line);
 
         }
 
@@ -454,12 +454,11 @@ namespace AlarmReader
         /// </summary>
         public static void WriteAlarmLog(string aLine) {
             string filename = "logs\\alarm" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
-            System.IO.TextWriter outFile;
 
             try {
-                outFile = new System.IO.StreamWriter(filename, true);
-                outFile.WriteLine(aLine);
-                outFile.Close();
+                using (System.IO.TextWriter outFile = new System.IO.StreamWriter(filename, true)) {
+                    outFile.WriteLine(aLine);
+                }
             } catch (System.Exception ex) {
                 mLogger.Info("WriteAlarmLog: got ex: " + ex);
             }
@@ -644,7 +643,7 @@ namespace AlarmReader
             for (i = 0; i < len; i++) {
                 // Break line into lots of 10 (Cisco's OCTET STRING's are huge)
                 if (((i % 10) == 0) && i > 0) {
-                    mLogger.Info(strSpace + string.Format("{0,-48}    {1}", hexLine, ascLine), lvl);
+                    mLogger.Log(lvl, strSpace + string.Format("{0,-48}    {1}", hexLine, ascLine));
                     hexLine.Length = 0;
                     ascLine.Length = 0;
                     if (blt == BYTE_LIST_TYPE.IPADDR || blt == BYTE_LIST_TYPE.OID)
@@ -662,7 +661,7 @@ namespace AlarmReader
             }
 
             if (hexLine.Length > 0)
-                mLogger.Info(strSpace + string.Format("{0,-48}    {1}", hexLine, ascLine), lvl);
+                mLogger.Log(lvl, strSpace + string.Format("{0,-48}    {1}", hexLine, ascLine));
         }
 
         /// <summary>
@@ -762,7 +761,7 @@ namespace AlarmReader
                     }
                 } else if (x == 3) { // Specific Trap Type
                     if (tlv._Type == ASN_INT && tlv._Packet.Length > 0) {
-                        if (tlv._Packet[0] == 0)
+                        if (tlv._Packet.Length == 1 && tlv._Packet[0] == 0)
                             tlv._Comment = "Specific Trap - Unused";
                         else tlv._Comment = "Specific Trap";
                     }

@@ -185,8 +185,8 @@ namespace AlarmReader
             catch ( Exception e ) {
                 mLogger.Error("RegisterReceiveOperation: failed with message: " + e.Message);
                 // After any failure the socket is closed and set to null, so RestartSocket starts
-                // again from an empty state.
-                _ReceiveSocket.Close();
+                // again from an empty state. Stop() may already have closed and cleared it.
+                _ReceiveSocket?.Close();
                 _ReceiveSocket = null;
                 Thread.Sleep(100); // wait 100 ms
                 return false;

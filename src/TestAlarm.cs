@@ -175,8 +175,17 @@ namespace AlarmReader
 
 
             // The peer address is built from serverName before the trap is sent. A name it cannot
-            // take fails here, outside the try in SendV1Trap, so it is not reported as -1.
-            IpAddress peer = new IpAddress(serverName);
+            // take is logged and reported as -1, like a failed send.
+            IpAddress peer;
+            try
+            {
+                peer = new IpAddress(serverName);
+            }
+            catch (Exception e)
+            {
+                mLogger.Info("Send1SnmpAlarm: Cannot use serverName='" + serverName + "', ex='" + e + "'");
+                return -1;
+            }
 
             mLogger.Info("Send1SnmpAlarm:1: alarmType=" + alarmType + ", serverName='" + serverName + "'");
 
