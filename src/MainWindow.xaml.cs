@@ -50,18 +50,16 @@ namespace AlarmReader
             mSocketSupport.ReceivePort = ReceivePort;
 
 
-            SocketSupport.ReceiveDelegateH rdh = ReceiveCallbackSnmp;
-            SocketSupport.ReceiveDelegateE rde = ErrorStop;
-            mSocketSupport.SetCallbackH(rdh, rde);
+            mSocketSupport.SetCallbackH(ReceiveCallbackSnmp, ErrorStop);
         }
 
         public void DisplayResultMessage(string aMessage)
         {
-            ResultBox.Dispatcher.Invoke((Action)(() =>
+            ResultBox.Dispatcher.Invoke(() =>
             {
                 mLogger.Info("DisplayResultMessage:1: writing '" + aMessage + "'");
                 ResultBox.Text += aMessage + "\r\n";
-            }));
+            });
         }
 
 
@@ -191,11 +189,8 @@ namespace AlarmReader
 
             mLogger.Debug("ReadMessage: completed udp read of at least 1 byte");
 
-            // copy the effective received contents to a new array and adjust length accordingly
-            byte[] tmp = SnmpTlv.CopySection(mSocketSupport.InBuffer, 0, mSocketSupport.InBufferLength);
-
-            // get rid of the extra space at end
-            mSocketSupport.InBuffer = tmp;
+            // copy the effective received contents to a new array, getting rid of the extra space at end
+            mSocketSupport.InBuffer = SnmpTlv.CopySection(mSocketSupport.InBuffer, 0, mSocketSupport.InBufferLength);
 
             if (mSocketSupport.InBuffer.Length != mSocketSupport.InBufferLength)
             {
@@ -276,7 +271,7 @@ namespace AlarmReader
             mLogger.Info("StartButton_Click:1: start monitor");
             DisplayResultMessage("Starting monitor of port " + MainWindow.ReceivePort + ".");
             mSocketSupport.IsShuttingDown = false;
-            bool restarted = mSocketSupport.RestartSocket();
+            mSocketSupport.RestartSocket();
 
         }
 

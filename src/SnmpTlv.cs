@@ -497,7 +497,6 @@ namespace AlarmReader
         /// </summary>
         public static string TimeTickString(byte[] buffer) {
             UInt32 ul = 0;
-            UInt32 tmp;
             byte bitshift = 0;
 
             //Loop through bytes backwards
@@ -508,8 +507,7 @@ namespace AlarmReader
                 if (bitshift <= 24) {
                     //Convert each individual byte to a ulong, shifting over to the left and OR'ing
                     //with the existing ulong
-                    tmp = (uint)buffer[x] << bitshift;
-                    ul |= tmp;
+                    ul |= (uint)buffer[x] << bitshift;
                     bitshift += 8;
                 } else {
                     //We'll be at risk of overflowing the UInt32 - determine whether the additional bytes
@@ -678,7 +676,7 @@ namespace AlarmReader
             }
 
             for (x = 0; x < _ChildList.Count; x++) {
-                tlv = (SnmpTlv)_ChildList[x];
+                tlv = _ChildList[x];
                 mLogger.Debug("SnmpComment:2: i=" + x + ", " + tlv.TypeString());
 
                 if (x == 0) { // Version
@@ -744,7 +742,7 @@ namespace AlarmReader
             int x;
 
             for (x = 0; x < _ChildList.Count; x++) {
-                tlv = (SnmpTlv)_ChildList[x];
+                tlv = _ChildList[x];
                 mLogger.Trace("V1TrapComment:2: i=" + x + ", " + tlv.TypeString());
 
                 if (x == 0) { // Enterprise
@@ -786,7 +784,7 @@ namespace AlarmReader
             SnmpTlv tlv;
 
             for (x = 0; x < _ChildList.Count; x++) {
-                tlv = (SnmpTlv)_ChildList[x];
+                tlv = _ChildList[x];
                 mLogger.Trace("V2TrapComment:2: i=" + x + ", " + tlv.TypeString());
 
                 // No request ID
@@ -824,7 +822,7 @@ namespace AlarmReader
 
             // Loop through sub TLV's, which should make each VarBind item's TLV
             for (int x = 0; x < _ChildList.Count; x++) {
-                tlv = (SnmpTlv)_ChildList[x];
+                tlv = _ChildList[x];
 
                 if (tlv._Type == ASN_SEQUENCE) {
                     tlv._Comment = "VarBind Item";

@@ -76,8 +76,7 @@ namespace AlarmReader
                 _isRunning = false;
             }
             catch ( Exception exc ) {
-                Exception newE = new Exception ("SocketSupport constructor failed", exc );
-                throw newE;
+                throw new Exception ("SocketSupport constructor failed", exc );
             }
         }
 
