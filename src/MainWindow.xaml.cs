@@ -299,7 +299,7 @@ namespace AlarmReader
 
             for (int i = 0; i < numAlarms; i++)
             {
-                int type = RandomInt(1, 7);
+                int type = RandomInt(1, TestAlarm.HIGHEST_SNMP_ALARM_TYPE);
                 res = TestAlarm.Send1SnmpAlarm(type, "localhost", MainWindow.ReceivePort);
 
                 if (res >= 0)

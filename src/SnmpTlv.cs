@@ -87,7 +87,7 @@ namespace AlarmReader
             // When the high bit of the second byte is set, its low 7 bits count how many length
             // bytes follow. For example 0x82 0x02 0x3b gives lenBytes 3 (the 0x82 plus two bytes)
             // and _Length 0x023b = 571, so the header is 4 bytes.
-            if ((aPacket[1] & 0x80) != 0) {
+            if ((aPacket[1] & HIGH_BIT) != 0) {
                 lenBytes = (aPacket[1] & 0x7f) + 1;
                 // Only one to three following length bytes are accepted, so the largest length is
                 // 0xffffff. 0x80 (indefinite length) and wider fields throw, as does a header cut
@@ -301,10 +301,10 @@ namespace AlarmReader
 
         public void AlarmIntLogit(int indent) {
             string strSpace = SpaceString(indent);
-            string lvl = strSpace + TypeString() + ", " + LengthString();
+            string line = strSpace + TypeString() + ", " + LengthString();
             if (_Packet.Length > 0)
-                lvl += string.Format("  Value: 0x{0:x2} ({0} dec)", _Packet[0]);
-            AlarmWriteHdrLine(lvl);
+                line += string.Format("  Value: 0x{0:x2} ({0} dec)", _Packet[0]);
+            AlarmWriteHdrLine(line);
         }
 
         public void AlarmSequenceLogit(int indent) {
@@ -579,7 +579,7 @@ namespace AlarmReader
                 int decoded = 0;
 
                 // A byte without the high bit is a complete sub-identifier on its own.
-                if ((buffer[buffLen] & 0x80) == 0) {
+                if ((buffer[buffLen] & HIGH_BIT) == 0) {
                     decoded = buffer[buffLen];
                     buffLen++;
                     i--;
